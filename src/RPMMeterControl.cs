@@ -415,6 +415,38 @@ namespace prirolor.ad.RPMMeter
 
 		#region --- UserControl ---
 
+		public override void Refresh()
+		{
+			try
+			{
+				m_Meter.Value = (float)ValuePercent;
+
+				switch (ShowDigitalAs)
+				{
+					case EUnits.Percent:
+						m_Button_DigitalValue.Text = ValuePercent.ToString("0.0", new CultureInfo("en-US")) + "%";
+						break;
+
+					case EUnits.RPM:
+						m_Button_DigitalValue.Text = Value.ToString("0", new CultureInfo("en-US")) + " RPM";
+						break;
+
+					case EUnits.Hz:
+						m_Button_DigitalValue.Text = ValueHz.ToString("0.0", new CultureInfo("en-US")) + " Hz";
+						break;
+
+					default:
+						System.Diagnostics.Debug.Assert(false, TraceLocation(336, "Refresh"));
+						break;
+				}
+			}
+			catch (System.Exception exc)
+			{
+				AssertException(exc, 342, "Refresh");
+			}
+
+			base.Refresh();
+		}
 		#endregion // --- UserControl ---
 
 		#endregion // --- Override Methods ---
