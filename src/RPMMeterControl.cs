@@ -271,12 +271,13 @@ namespace prirolor.ad.RPMMeter
 					(strValue == GetType().Name)
 					)
 				{
+					int nDepth = reader.Depth;
 					reader.Read();
 
 
-					// The loop ends only when Read() returns false, at the end of the whole
-					// reader. End tags and text go through the Read() branch, so everything after
-					// this control's element is consumed too. Refresh runs only on that exit.
+					// The loop ends after this control's end tag, which it reads past so that the
+					// caller can go on with what follows, or at the end of the reader. Refresh runs
+					// on either exit.
 					while (true)
 					{
 						if (reader.MoveToContent() == XmlNodeType.Element)
@@ -325,16 +326,19 @@ namespace prirolor.ad.RPMMeter
 							}
 							else
 							{
-								// Disposing the subtree reader moves past the whole unknown
-								// element, children included.
+								// Disposing the subtree reader moves to the end tag of the unknown
+								// element, children included; an empty element is left by Read().
 								using (XmlReader reader2 = reader.ReadSubtree())
 								{
 								}
+								if (reader.IsEmptyElement)
+									reader.Read();
 							}
 						}
 						else
 						{
-							if (!reader.Read())
+							bool bEnd = (reader.NodeType == XmlNodeType.EndElement) && (reader.Depth == nDepth);
+							if (!reader.Read() || bEnd)
 							{
 								Refresh();
 								break;

@@ -151,14 +151,19 @@ namespace prirolor.ad.RPMMeter.Tests
 			Assert.Equal("m_RPMMeter", document.DocumentElement.Name);
 			Assert.Equal("RPMMeterControl", document.DocumentElement.GetAttribute("type"));
 
-			// An unknown element is skipped with its children.
+			// An unknown element is skipped with its children, and an empty one too.
 			XmlElement unknown = document.CreateElement("unknown");
 			unknown.InnerXml = "<m_dblValue>1</m_dblValue>";
 			document.DocumentElement.PrependChild(unknown);
+			document.DocumentElement.PrependChild(document.CreateElement("empty"));
 
+			// Inside a larger document, the reader is left on what follows the control's element.
 			RPMMeterControl restored = new RPMMeterControl();
 			m_Form.Controls.Add(restored);
-			restored.ReadXml(XmlReader.Create(new StringReader(document.OuterXml)));
+			XmlReader reader = XmlReader.Create(new StringReader("<host>" + document.DocumentElement.OuterXml + "<next/></host>"));
+			reader.ReadStartElement("host");
+			restored.ReadXml(reader);
+			Assert.Equal("next", reader.Name);
 			Assert.Equal(3000, restored.MaxValue);
 			Assert.Equal(1500, restored.Value);
 			Assert.Equal(EUnits.Hz, restored.ShowDigitalAs);
