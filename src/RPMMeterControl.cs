@@ -124,9 +124,10 @@ namespace prirolor.ad.RPMMeter
 
 		public RPMMeterControl()
 		{
-			// This is set before InitializeComponent, so the readout starts in percent, matching
-			// its initial "0.0%" text and tooltip.
+			// These are set before InitializeComponent, so the readout starts in percent, matching
+			// its initial "0.0%" text and tooltip, and MaxValue starts at its DefaultValue of 100.
 			m_eShowDigitalAs = EUnits.Percent;
+			m_dblMaxValue = 100.0;
 
 			InitializeComponent();
 		}

@@ -107,6 +107,11 @@ namespace prirolor.ad.RPMMeter.Tests
 		public void ReadoutIsWrittenInEnglishWhateverTheCulture()
 		{
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			// A MaxValue that is never set is its DefaultValue, 100.
+			m_Control.Value = 50;
+			m_Control.Refresh();
+			Assert.Equal("50.0%", Readout.Text);
+
 			m_Control.MaxValue = 3000;
 			m_Control.Value = 1500;
 			m_Control.Refresh();
