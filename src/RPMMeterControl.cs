@@ -468,7 +468,10 @@ namespace prirolor.ad.RPMMeter
 			{
 				// The font is sized in pixels at 80 % of the button height, so a 47 px button gets
 				// a 37.6 px font.
-				m_Button_DigitalValue.Font = new System.Drawing.Font(m_Button_DigitalValue.Font.FontFamily, (float)(m_Button_DigitalValue.Height * 0.8), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+				// The replaced font is disposed, as the button holds the only reference to it.
+				System.Drawing.Font fontOld = m_Button_DigitalValue.Font;
+				m_Button_DigitalValue.Font = new System.Drawing.Font(fontOld.FontFamily, (float)(m_Button_DigitalValue.Height * 0.8), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+				fontOld.Dispose();
 			}
 			catch (System.Exception exc)
 			{
