@@ -375,12 +375,9 @@ namespace prirolor.ad.RPMMeter
 
 				try
 				{
-					double dblRatio;
-
-					dblRatio = Double.NaN;
 					// A reflection failure skips only this element, and the rest of the settings
 					// are still written.
-					dblRatio = (double)typeof(SplitContainer).GetField("ratioHeight", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).GetValue(m_SplitContainer);
+					double dblRatio = (double)typeof(SplitContainer).GetField("ratioHeight", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).GetValue(m_SplitContainer);
 					writer.WriteElementString("m_SplitContainer.ratioHeight", dblRatio.ToString(new CultureInfo("en-US")));
 				}
 				catch (System.Exception exc)
@@ -390,10 +387,7 @@ namespace prirolor.ad.RPMMeter
 
 				try
 				{
-					double dblRatio;
-
-					dblRatio = Double.NaN;
-					dblRatio = (double)typeof(SplitContainer).GetField("ratioWidth", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).GetValue(m_SplitContainer);
+					double dblRatio = (double)typeof(SplitContainer).GetField("ratioWidth", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).GetValue(m_SplitContainer);
 					writer.WriteElementString("m_SplitContainer.ratioWidth", dblRatio.ToString(new CultureInfo("en-US")));
 				}
 				catch (System.Exception exc)
