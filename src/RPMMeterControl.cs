@@ -329,7 +329,7 @@ namespace prirolor.ad.RPMMeter
 							{
 								// Disposing the subtree reader moves to the end tag of the unknown
 								// element, children included; an empty element is left by Read().
-								using (XmlReader reader2 = reader.ReadSubtree())
+								using (XmlReader readerSubtree = reader.ReadSubtree())
 								{
 								}
 								if (reader.IsEmptyElement)
