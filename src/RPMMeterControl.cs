@@ -327,13 +327,9 @@ namespace prirolor.ad.RPMMeter
 							}
 							else
 							{
-								// Disposing the subtree reader moves to the end tag of the unknown
-								// element, children included; an empty element is left by Read().
-								using (XmlReader readerSubtree = reader.ReadSubtree())
-								{
-								}
-								if (reader.IsEmptyElement)
-									reader.Read();
+								// Skip moves past the whole unknown element, children included,
+								// and past an empty one too.
+								reader.Skip();
 							}
 						}
 						else
